@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+
+namespace Mitemex
+{
+    public partial class clsDetailedMeasures
+    {
+        /// <summary>
+        /// Starts with empty lists so callers can add to them without null checks.
+        /// </summary>
+        public clsDetailedMeasures()
+        {
+            Measures = new List<List<cls_Sensor>>();
+            MeasuresTimestamp = new List<DateTime>();
+        }
+        /// <summary>
+        /// The lists created first are replaced by the arguments, which are kept by reference and
+        /// may be null.
+        /// </summary>
+        public clsDetailedMeasures(List<List<cls_Sensor>> _measures,List<DateTime> _measuresTimestamp)
+        {
+            Measures = new List<List<cls_Sensor>>();
+            MeasuresTimestamp = new List<DateTime>();
+            Measures = _measures;
+            MeasuresTimestamp = _measuresTimestamp;
+        }
+    }
+}
