@@ -1,7 +1,3 @@
-using Mitemex.Code;
-using Mitemex.Code.Enums;
-using Mitemex.Code.Utilities;
-using Mitemex.Code.Utilities.FileManager;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

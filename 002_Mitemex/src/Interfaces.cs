@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace Mitemex
@@ -46,6 +47,11 @@ namespace Mitemex
         /// <returns>clsDetailedMeasures.</returns>
         clsDetailedMeasures DetailedData(string Code, System.DateTime Day, string ServerName, string DatabaseName,
             string UserId, string UserPassword);
+        /// <summary>
+        /// Reads the last measure of the station.
+        /// </summary>
+        /// <returns>The sensors of the last measure, or null on error.</returns>
+        List<cls_Sensor> ReadLastData(string Code, string ServerName, string DatabaseName, string UserId, string UserPassword);
     }
     /// <summary>
     /// Interface to read and write from device
@@ -103,6 +109,10 @@ namespace Mitemex
         /// Hands control to the platform settings screen so the user can enable network access.
         /// </summary>
         void OpenSettings();
+        /// <summary>
+        /// Registers the device ids of the stations as notification tags.
+        /// </summary>
+        void UpdateNotifications(List<string> DeviceIds);
     }
     /// <summary>
     /// Interface to manage wifi
@@ -136,6 +146,14 @@ namespace Mitemex
         /// must be checked with CheckNetwork.
         /// </summary>
         void Reconnect();
+        /// <summary>
+        /// Returns the names of the Wi-Fi networks in range.
+        /// </summary>
+        List<string> GetWifiNetworks();
+        /// <summary>
+        /// Asynchronous variant of GetWifiNetworks.
+        /// </summary>
+        Task<List<string>> GetWifiNetworksUWP();
     }
     
 }

@@ -2,9 +2,6 @@ using System;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Mitemex.Code.Enums;
-using Mitemex.Code.Utilities;
-using Mitemex.Code.Utilities.FileManager;
 namespace Mitemex {
 	/// <summary>
 	/// Class responsible for situation where Internet is <b>not</b> available.

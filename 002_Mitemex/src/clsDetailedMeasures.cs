@@ -5,6 +5,9 @@ namespace Mitemex
 {
     public partial class clsDetailedMeasures
     {
+        public List<List<cls_Sensor>> Measures { get; set; }
+        public List<DateTime> MeasuresTimestamp { get; set; }
+
         /// <summary>
         /// Starts with empty lists so callers can add to them without null checks.
         /// </summary>
