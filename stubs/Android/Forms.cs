@@ -26,6 +26,7 @@ namespace Xamarin.Forms
         {
             Device.PlatformServices = new Platform.Android.PlatformServices();
             Device.SetIdiom(TargetIdiom.Phone);
+            Device.Info = new Platform.Android.ScreenInfo();
             DependencyService.Register<ISystemResourcesProvider, Platform.Android.SystemResourcesProvider>();
             DependencyService.Register<IDeserializer, Platform.Android.Deserializer>();
         }
@@ -195,6 +196,15 @@ namespace Xamarin.Forms.Platform.Android
             }
             _looper.Post(Tick, (long)interval.TotalMilliseconds);
         }
+    }
+
+    class ScreenInfo : DeviceInfo
+    {
+        public override Size PixelScreenSize => FormsAppCompatActivity.Screen.Size;
+
+        public override Size ScaledScreenSize => FormsAppCompatActivity.Screen.Size;
+
+        public override double ScalingFactor => 1;
     }
 
     // No frames are drawn, so every animation ends at once.

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Mitemex.Droid.Azure))]
+
 namespace Mitemex.Droid
 {
     public class Azure : iAzure

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Mitemex.Droid.FileMethods))]
+
 namespace Mitemex.Droid
 {
     public class FileMethods : iFileMethods
@@ -44,7 +46,7 @@ namespace Mitemex.Droid
 
                     foreach (String col in column)
                     {
-                        if (col == idStation) { read = false;  }
+                        if (col == idStation) { read = false; break; }
                         else read=true;
                     }
                     if (read)

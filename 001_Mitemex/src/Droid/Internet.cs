@@ -1,4 +1,7 @@
 using System.Net;
+
+[assembly: Xamarin.Forms.Dependency(typeof(Mitemex.Droid.Internet))]
+
 namespace Mitemex.Droid
 {
     public class Internet : iInternet

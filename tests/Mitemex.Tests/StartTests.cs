@@ -1,0 +1,55 @@
+using System.IO;
+using Xunit;
+
+namespace Mitemex.Tests
+{
+    public class StartTests
+    {
+        internal const string TwoStations =
+            "ABCD1234;§;pw;§;Stazione Uno;§;12/01/2026 10:00:00;§;True;§;\n" +
+            "EFGH5678;§;pw2;§;Stazione Due;§;12/02/2026 10:00:00;§;True;§;\n";
+
+        internal static string WithStations(string data = TwoStations)
+        {
+            string folder = Phone.NewFolder();
+            File.WriteAllText(Path.Combine(folder, "Data.txt"), data);
+            return folder;
+        }
+
+        [Fact]
+        public void Start_OpensLoginStationListOrInternetWarning()
+        {
+            using (var phone = new Phone())
+            {
+                Assert.StartsWith("== PageLogin ==", phone.Screen);
+                Assert.DoesNotContain("Tap BackButton", phone.Screen);
+            }
+            using (var phone = new Phone(WithStations()))
+            {
+                Assert.StartsWith("== PageStationsList ==", phone.Screen);
+                Assert.Contains("row 1: Stazione Uno | Ultima connessione : | 12/01/2026 10:00:00 | Codice centrale : | ABCD1234", phone.Screen);
+                Assert.Contains("row 2: Stazione Due", phone.Screen);
+            }
+            using (var phone = new Phone(WithStations(), offline: true))
+                Assert.StartsWith("== PageInternetWarning ==", phone.Screen);
+        }
+
+        [Fact]
+        public void InternetWarning_RetryChecksAgainAndLocalModeOpensLiveMeasures()
+        {
+            using (var phone = new Phone(WithStations(), offline: true))
+            {
+                Assert.Contains("Alert: Error | Internet unavailable | OK", phone.Send("tap Retry"));
+                phone.Send("answer OK", "internet on");
+                Assert.StartsWith("== PageStationsList ==", phone.Send("tap Retry"));
+            }
+            using (var phone = new Phone(offline: true))
+            {
+                phone.Send("internet on");
+                Assert.StartsWith("== PageLogin ==", phone.Send("tap Retry"));
+            }
+            using (var phone = new Phone(offline: true))
+                Assert.StartsWith("== PageLiveMeasures ==", phone.Send("tap Local mode"));
+        }
+    }
+}
