@@ -237,13 +237,13 @@ namespace Mitemex
             {
                 if (DataDetailed.Count > 0)
                 {
-                    // Week and month start counting from the day of the last timestamp. Each
-                    // change of day from the last kept reading adds one. Readings are kept while
-                    // fewer than 7 (or 31) changes have been seen, and counter only moves on kept
-                    // readings.
+                    // Week and month start counting from the day of the last timestamp and go
+                    // back from the newest reading. Each change of day from the last kept reading
+                    // adds one. Readings are kept while fewer than 7 (or 31) changes have been
+                    // seen, and counter only moves on kept readings.
                     int counter = DataDetailedTime[DataDetailedTime.Count - 1].Day;
                     int prova = 0;
-                    for (int i = 0; i < DataDetailed.Count; i++)
+                    for (int i = DataDetailed.Count - 1; i >= 0; i--)
                     {
 
                         try
@@ -271,7 +271,7 @@ namespace Mitemex
                 {
                     int counter = DataDetailedTime[DataDetailedTime.Count - 1].Day;
                     int prova = 0;
-                    for (int i = 0; i < DataDetailed.Count; i++)
+                    for (int i = DataDetailed.Count - 1; i >= 0; i--)
                     {
 
                         try

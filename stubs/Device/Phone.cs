@@ -33,6 +33,7 @@ namespace Device
         readonly Dictionary<SKCanvasView, int> _drawn = new Dictionary<SKCanvasView, int>();
         Looper _looper;
         Internet _internet;
+        SqlServer.TdsServer _server;
         Exception _crash;
         string _token;
         int _notificationsShown;
@@ -49,6 +50,8 @@ namespace Device
 
             _internet = new Internet(!offline);
             WebRequest.DefaultWebProxy = new WebProxy(_internet.Address);
+            _server = new SqlServer.TdsServer(db ?? Path.Combine(AppContext.BaseDirectory, "sample.sql"));
+            Mitemex.Support.m_AzureServerName = "tcp:127.0.0.1," + _server.Port;
 
             var ready = new ManualResetEventSlim();
             Looper.UncaughtException += e => _crash = e;
@@ -75,6 +78,7 @@ namespace Device
         {
             _looper?.Quit();
             _internet?.Stop();
+            _server?.Stop();
         }
 
         /// <summary>Runs one command and shows the screen that follows.</summary>
@@ -316,7 +320,7 @@ namespace Device
                         canvas.PaintSurface += (sender, e) => _drawn[canvas] = Drawn(e.Surface);
                         canvas.InvalidateSurface();
                     }
-                    lines.Add("Canvas " + prefix + ": " + _drawn[canvas] + " px drawn");
+                    lines.Add("Canvas " + name + ": " + _drawn[canvas] + " px drawn");
                     break;
                 case ListView list:
                     ITemplatedItemsList<Cell> rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;

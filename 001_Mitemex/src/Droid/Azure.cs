@@ -110,7 +110,7 @@ namespace Mitemex.Droid
                                 sensors_list.Add(new cls_Sensor(devtype, unittype, precision, sensor_num_meas, val_roba, dataType));
                             }
                             allsensors.Add(sensors_list);
-                            p_timestamps.Add(timestamps[timestamp_count]); timestamp_count++;
+                            p_timestamps.Add(timestamps[timestamp_count]); timestamp_count++; version_count++;
                         }
                     }
                 }
