@@ -94,7 +94,7 @@ namespace Mitemex
 
         private void Connect_Clicked(object sender, EventArgs e)
         {
-            DependencyService.Get<iSettings>().OpenSettings();
+            Navigation.PushModalAsync(new PageNetworkList());
         }
 
 

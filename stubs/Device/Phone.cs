@@ -195,6 +195,8 @@ namespace Device
             }
             if (!(views.FirstOrDefault(v => v.Element is ListView).Element is ListView list))
                 return "no list";
+            if (!list.IsEnabled)
+                return "the list is disabled";
             string[] args = rest.Split(' ', 2);
             ITemplatedItemsList<Cell> rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
             if (!int.TryParse(args[0], out int row) || row < 1 || row > rows.Count)
