@@ -3,6 +3,7 @@
 // intents and the notification manager, which keeps what it posts for the phone to show.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Android.Content;
 using Android.Net.Wifi;
 using Android.OS;
@@ -174,8 +175,7 @@ namespace Android.App
             var activity = (Activity)Activator.CreateInstance(intent.ComponentType);
             activity.Intent = intent;
             Activities.Add(activity);
-            var attribute = (ActivityAttribute)Attribute.GetCustomAttribute(below?.GetType() ?? typeof(object), typeof(ActivityAttribute));
-            if (attribute != null && attribute.NoHistory)
+            if (below != null && below.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true)
                 below.Finish();
             activity.PerformCreate();
         }

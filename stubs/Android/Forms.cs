@@ -66,13 +66,13 @@ namespace Xamarin.Forms.Platform.Android
                     Alerts.Add(args);
             });
             application.ModalPushing += (sender, e) => CurrentPage?.SendDisappearing();
-            application.ModalPushed += (sender, e) => Show(e.Modal);
+            application.ModalPushed += (sender, e) => Show(Enable(e.Modal));
             application.ModalPopped += (sender, e) =>
             {
                 e.Modal.SendDisappearing();
                 Show(CurrentPage);
             };
-            Show(application.MainPage);
+            Show(Enable(application.MainPage));
         }
 
         /// <summary>Presses a button of the alert on top.</summary>
@@ -98,20 +98,24 @@ namespace Xamarin.Forms.Platform.Android
             base.OnBackPressed();
         }
 
-        static void Show(Page page)
+        // the page gets its native views: it and every view later added to it
+        static Page Enable(Page page)
         {
-            if (page == null)
-                return;
-            Enable(page);
-            page.DescendantAdded += (sender, e) => Enable(e.Element);
-            page.Layout(Screen);
-            page.SendAppearing();
+            SetPlatformEnabled(page);
+            page.DescendantAdded += (sender, e) => SetPlatformEnabled(e.Element);
+            return page;
         }
 
-        static void Enable(Element element)
+        static void SetPlatformEnabled(Element element)
         {
             foreach (VisualElement visual in new[] { element }.Concat(element.Descendants()).OfType<VisualElement>())
                 visual.IsPlatformEnabled = true;
+        }
+
+        static void Show(Page page)
+        {
+            page.Layout(Screen);
+            page.SendAppearing();
         }
     }
 

@@ -5,17 +5,19 @@ namespace Mitemex.Tests
 {
     public class WifiTests
     {
-        static Phone LiveMeasures()
+        static Phone LiveMeasures(string folder = null)
         {
-            var phone = new Phone(offline: true);
+            var phone = new Phone(folder, offline: true);
             phone.Send("wifi MITEMEX_01 segreta", "wifi Casa casa1234", "tap Local mode");
             return phone;
         }
 
         [Fact]
-        public void NetworkList_ConnectsWithTheRightPasswordAndRemembersIt()
+        public void NetworkList_ConnectsAndSavesOrUpdatesThePassword()
         {
-            using (Phone phone = LiveMeasures())
+            string folder = Phone.NewFolder();
+            File.WriteAllText(Path.Combine(folder, "Hotspot.txt"), "Casa;§;vecchia\n");
+            using (Phone phone = LiveMeasures(folder))
             {
                 Assert.StartsWith("== PageNetworkList ==", phone.Send("tap ConnectButton"));
                 Assert.Contains("row 1: MITEMEX_01\nrow 2: Casa", phone.Send("tap Get wireless networks"));
@@ -27,9 +29,14 @@ namespace Mitemex.Tests
                 Assert.Contains("Button OkButton [Ok]", phone.Send("answer OK"));
                 phone.Send("type PasswordText segreta");
                 Assert.StartsWith("== PageLiveMeasures ==", phone.Send("tap Ok"));
-                Assert.Equal("MITEMEX_01;§;segreta\n", File.ReadAllText(phone.File("Hotspot.txt")));
+                Assert.Equal("Casa;§;vecchia\nMITEMEX_01;§;segreta\n", File.ReadAllText(phone.File("Hotspot.txt")));
                 phone.Send("tap Exit", "answer No");
                 Assert.StartsWith("== PageLiveMeasures ==", phone.Send("tap Connect"));
+                phone.Send("tap Exit", "answer No", "row 2");
+                Assert.Contains("Button OkButton [Ok]", phone.Send("tap Connect"));
+                phone.Send("type PasswordText casa1234");
+                Assert.StartsWith("== PageLiveMeasures ==", phone.Send("tap Ok"));
+                Assert.Equal("Casa;§;casa1234\nMITEMEX_01;§;segreta\n", File.ReadAllText(phone.File("Hotspot.txt")));
             }
         }
 
