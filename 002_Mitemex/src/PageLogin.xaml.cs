@@ -55,8 +55,7 @@ namespace Mitemex
         {
             if (m_isBackButtonEnabled)
             {
-                base.OnBackButtonPressed();
-                return false;
+                return base.OnBackButtonPressed();
             }
             else
             {

@@ -35,6 +35,8 @@ namespace Mitemex.Tests
                 Assert.Contains("Button ConnectButton [Connect]\n", phone.Send("type StationCodeText ABCD1234").Replace("\r", "") + "\n");
                 Assert.Contains("Alert: Info | Codice centrale : eccc Password : eccc | OK", phone.Send("tap Help"));
                 phone.Send("answer OK");
+                Assert.StartsWith("== PageStationsList ==", phone.Send("back"));
+                phone.Send("tap Add Station");
                 Assert.StartsWith("== PageStationsList ==", phone.Send("tap BackButton"));
                 Assert.StartsWith("== PageLiveMeasures ==", phone.Send("tap SettingButton"));
             }
