@@ -120,10 +120,6 @@ namespace Android.App
 
     public class Activity : ContextWrapper
     {
-        public Intent Intent { get; internal set; }
-
-        public bool IsFinishing { get; private set; }
-
         internal void PerformCreate()
         {
             OnCreate(null);
@@ -149,7 +145,6 @@ namespace Android.App
 
         public virtual void Finish()
         {
-            IsFinishing = true;
             ActivityManager.Activities.Remove(this);
         }
     }
@@ -173,7 +168,6 @@ namespace Android.App
             }
             Activity below = Top;
             var activity = (Activity)Activator.CreateInstance(intent.ComponentType);
-            activity.Intent = intent;
             Activities.Add(activity);
             if (below != null && below.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true)
                 below.Finish();

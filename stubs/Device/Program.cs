@@ -23,6 +23,12 @@ namespace Device
                 }
             }
 
+            if (db != null && !System.IO.File.Exists(db))
+            {
+                Console.Error.WriteLine("no database file " + db);
+                return 2;
+            }
+
             var phone = new Phone();
             Console.WriteLine(phone.Start(data, db, offline));
             string line;
