@@ -32,6 +32,8 @@ namespace Mitemex.Tests
             }
             using (var phone = new Phone(WithStations(), offline: true))
                 Assert.StartsWith("== PageInternetWarning ==", phone.Screen);
+            using (var phone = new Phone(WithStations(TwoStations + "EFGH5678;§;rotta\n")))
+                Assert.StartsWith("== PageLogin ==", phone.Screen);
         }
 
         [Fact]

@@ -21,7 +21,10 @@ namespace Mitemex.Tests
             {
                 Assert.StartsWith("== PageNetworkList ==", phone.Send("tap ConnectButton"));
                 Assert.Contains("row 1: MITEMEX_01\nrow 2: Casa", phone.Send("tap Get wireless networks"));
-                phone.Send("row 1");
+                phone.Send("tap Connect", "type PasswordText segreta");
+                Assert.Contains("Alert: Error | Connection error | OK", phone.Send("tap Ok"));
+                Assert.DoesNotContain("Button OkButton", phone.Send("answer OK"));
+                phone.Send("tap Connect", "tap Cancel", "row 1");
                 Assert.Contains("Button OkButton [Ok]", phone.Send("tap Connect"));
                 Assert.DoesNotContain("Button OkButton", phone.Send("tap Cancel"));
                 phone.Send("tap Connect", "type PasswordText sbagliata");
