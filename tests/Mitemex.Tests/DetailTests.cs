@@ -11,7 +11,7 @@ namespace Mitemex.Tests
             string db = Database.File(Database.Script(Database.DataTable));
             for (int days = 12; days >= 0; days--)
                 Database.AddReading(db, "ABCD1234", TimeSpan.FromDays(days), 3, Database.Readings(10 + days, 40));
-            using (var phone = new Phone(StartTests.WithStations("ABCD1234;§;pass1234;§;Ufficio Milano;§;12/01/2026 10:00:00;§;True;§;\n"), db))
+            using (var phone = new Phone(StartTests.WithStations(StartTests.Milano), db))
             {
                 phone.Send("row 1 Connect");
                 string detail = phone.Send("tap TemperatureUI");

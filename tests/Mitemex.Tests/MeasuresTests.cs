@@ -6,13 +6,11 @@ namespace Mitemex.Tests
 {
     public class MeasuresTests
     {
-        const string Station = "ABCD1234;§;pass1234;§;Ufficio Milano;§;12/01/2026 10:00:00;§;True;§;\n";
-
         [Fact]
         public void Connect_ShowsTheLastReadingRefreshesAndKeepsTheFavorite()
         {
             string db = Database.File(Database.Sample);
-            string folder = StartTests.WithStations(Station);
+            string folder = StartTests.WithStations(StartTests.Milano);
             using (var phone = new Phone(folder, db))
             {
                 string measures = phone.Send("row 1 Connect");
@@ -46,7 +44,7 @@ namespace Mitemex.Tests
         public void IaqIndicator_ShowsTheBandOfTheReading()
         {
             string db = Database.File(Database.Sample);
-            using (var phone = new Phone(StartTests.WithStations(Station), db))
+            using (var phone = new Phone(StartTests.WithStations(StartTests.Milano), db))
             {
                 phone.Send("row 1 Connect");
                 foreach (var (iaq, band) in new[] { (50, "Good"), (51, "Average"), (100, "Average"), (101, "Little bad"), (150, "Little bad"),

@@ -20,7 +20,7 @@ namespace Mitemex.Tests
                 phone.Send("row 1 Delete", "answer Si");
                 Assert.DoesNotContain("Notification:", phone.Send("push ABCD1234|Allarme|Cancellata"));
             }
-            File.WriteAllText(Path.Combine(folder, "Data.txt"), "ABCD1234;§;pass1234;§;Ufficio Milano;§;12/01/2026 10:00:00;§;True;§;\n");
+            File.WriteAllText(Path.Combine(folder, "Data.txt"), StartTests.Milano);
             using (var phone = new Phone(folder))
                 Assert.Contains("Notification: Allarme | Dopo il riavvio", phone.Send("push ABCD1234|Allarme|Dopo il riavvio"));
         }
@@ -28,7 +28,7 @@ namespace Mitemex.Tests
         [Fact]
         public void NotificationsPage_ListsTheSavedNotifications()
         {
-            string folder = StartTests.WithStations("ABCD1234;§;pass1234;§;Ufficio Milano;§;12/01/2026 10:00:00;§;True;§;\n");
+            string folder = StartTests.WithStations(StartTests.Milano);
             using (var phone = new Phone(folder))
             {
                 phone.Send("row 1 Connect");

@@ -9,6 +9,9 @@ namespace Mitemex.Tests
             "ABCD1234;§;pw;§;Stazione Uno;§;12/01/2026 10:00:00;§;True;§;\n" +
             "EFGH5678;§;pw2;§;Stazione Due;§;12/02/2026 10:00:00;§;True;§;\n";
 
+        /// <summary>The sample's station ABCD1234, saved.</summary>
+        internal const string Milano = "ABCD1234;§;pass1234;§;Ufficio Milano;§;12/01/2026 10:00:00;§;True;§;\n";
+
         internal static string WithStations(string data = TwoStations)
         {
             string folder = Phone.NewFolder();
