@@ -126,7 +126,7 @@ namespace Mitemex
 
             await Task.Delay(100);
             // The loop runs off the UI thread; the ItemsSource reset and DisplayAlert calls inside
-            // it touch the page from that background thread.
+            // it are handed to the UI thread, and the loop waits for them to be made.
             await Task.Run(() =>
             {
                 //scarico delle misure l'ultima riga presente
@@ -164,17 +164,20 @@ namespace Mitemex
                         // removes every entry with that device id, not only slot i.
                         i--;
 
-                        //aggiorno la lista nella guilistview
-                        guiListview.ItemsSource = null;
-                        guiListview.ItemsSource = Support.m_ListStations;
-                        DisplayAlert("Errore", "La tabella relativa alla centrale : " + deviceId + "non è stata trovata e verrà cancellata dalla lista, le suggeriamo di contattare il nostro contatto di supporto", "OK");
+                        Device.InvokeOnMainThreadAsync(() =>
+                        {
+                            //aggiorno la lista nella guilistview
+                            guiListview.ItemsSource = null;
+                            guiListview.ItemsSource = Support.m_ListStations;
+                            DisplayAlert("Errore", "La tabella relativa alla centrale : " + deviceId + "non è stata trovata e verrà cancellata dalla lista, le suggeriamo di contattare il nostro contatto di supporto", "OK");
+                        }).Wait();
                     }
 
                     // Result -2 only shows an alert, so the station stays in the list and in the
                     // file.
                     if (result == -2)
                     {
-                        DisplayAlert("Errore", "Aggiornamento della centrale " + Support.m_ListStations[i].m_DeviceId + "non riuscito", "OK");
+                        Device.InvokeOnMainThreadAsync(() => { DisplayAlert("Errore", "Aggiornamento della centrale " + Support.m_ListStations[i].m_DeviceId + "non riuscito", "OK"); }).Wait();
                     }
                 }
 

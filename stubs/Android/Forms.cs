@@ -2,9 +2,10 @@
 // native views (the main looper's timers and dispatch, the phone idiom, system resources, Application.Properties
 // kept in the app's folder), and FormsAppCompatActivity shows the app's pages as the backend does: the page on
 // top is enabled, laid out on the phone's screen and sent Appearing, alerts are kept open until answered, and the
-// back button goes to the page on top first.
+// back button goes to the page on top first. As on Android, a view or an alert touched off the UI thread throws.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -62,6 +63,8 @@ namespace Xamarin.Forms.Platform.Android
             FormsApplication = application;
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) =>
             {
+                if (Thread.CurrentThread != global::Android.OS.Looper.MainLooper.Thread)
+                    throw new InvalidOperationException("Can't create handler inside thread that has not called Looper.prepare()");
                 lock (Alerts)
                     Alerts.Add(args);
             });
@@ -109,7 +112,18 @@ namespace Xamarin.Forms.Platform.Android
         static void SetPlatformEnabled(Element element)
         {
             foreach (VisualElement visual in new[] { element }.Concat(element.Descendants()).OfType<VisualElement>())
+            {
                 visual.IsPlatformEnabled = true;
+                visual.PropertyChanged -= CheckThread;
+                visual.PropertyChanged += CheckThread;
+            }
+        }
+
+        // a native view is touched only on the thread that made it
+        static void CheckThread(object sender, PropertyChangedEventArgs e)
+        {
+            if (Thread.CurrentThread != global::Android.OS.Looper.MainLooper.Thread)
+                throw new InvalidOperationException("Only the original thread that created a view hierarchy can touch its views.");
         }
 
         static void Show(Page page)
