@@ -33,12 +33,14 @@ namespace Mitemex
         {
             InitializeComponent();
             // TimerLoop returns true, so the connection check repeats every 10 seconds for as long
-            // as the app runs.
+            // as the page is open.
             Xamarin.Forms.Device.StartTimer(new TimeSpan(0, 0, 0, 10, 0), TimerLoop);
         }
 
         bool TimerLoop()
         {
+            if (!Application.Current.MainPage.Navigation.ModalStack.Contains(this))
+                return false;
             ConnectedToMitemex = DependencyService.Get<iWifi>().CheckNetwork();
             if (ConnectedToMitemex)
             {
@@ -101,8 +103,6 @@ namespace Mitemex
         public List<cls_DataGUI> Update()
         {
             List<cls_DataGUI> m_GUI = new List<cls_DataGUI>();
-            if (Support.m_ListSensors != null)
-                Support.m_ListSensors.Clear();
 
             //leggo l'elenco dei dati per postarli nella listview
             int counter = 0;
@@ -223,6 +223,9 @@ namespace Mitemex
                     DisplayAlert("Errore", "Non ci sono dati disponibili", "OK");
             else
                 DisplayAlert("Errore", "Non ci sono dati disponibili", "OK");
+            // The readings are cleared once read, so the next Update shows only fresh ones.
+            if (Support.m_ListSensors != null)
+                Support.m_ListSensors.Clear();
             return m_GUI;
         }
         void OnPaintingDetailed(object sender, SKPaintSurfaceEventArgs e)

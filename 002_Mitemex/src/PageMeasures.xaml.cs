@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -30,12 +31,15 @@ namespace Mitemex
 
             Support.m_ListSensors = DependencyService.Get<iAzure>().ReadLastData(StationId , Support.m_AzureServerName, Support.m_AzureDatabaseName, Support.m_AzureUserId, Support.m_AzurePassword);
 
-            // Index 2 is read without a count check, so a station with fewer than three sensors
-            // throws here. All three addresses start from the same sensor. The favourite lookup
-            // below may replace only the gauge address.
-            address = Support.m_ListSensors[2].m_Address.ToString();
-            HumidityAddress = Support.m_ListSensors[2].m_Address.ToString();
-            TemperatureAddress = Support.m_ListSensors[2].m_Address.ToString();
+            // Index 2 is read only when the station has three sensors or more; else the addresses
+            // keep their defaults. All three addresses start from the same sensor. The favourite
+            // lookup below may replace only the gauge address.
+            if (Support.m_ListSensors != null && Support.m_ListSensors.Count > 2)
+            {
+                address = Support.m_ListSensors[2].m_Address.ToString();
+                HumidityAddress = Support.m_ListSensors[2].m_Address.ToString();
+                TemperatureAddress = Support.m_ListSensors[2].m_Address.ToString();
+            }
 
             CodeText.Text = "Code : " + _StationId;
 
@@ -74,8 +78,8 @@ namespace Mitemex
 
             UpdateData();
 
-            // Returning true from TimerLoop keeps the 60-second timer running. Nothing here stops
-            // it when the page is popped.
+            // Returning true from TimerLoop keeps the 60-second timer running, until the page is
+            // popped.
             Device.StartTimer(new TimeSpan(0, 0, 0, 60, 0), TimerLoop);
 
             BackButton.GestureRecognizers.Add(new TapGestureRecognizer
@@ -118,11 +122,13 @@ namespace Mitemex
 
         public async void AirQualityTap()
         {
-            await Navigation.PushModalAsync(new PageMeasureDetail(StationText.Text, "IAQ", StationId, address));
+            await Navigation.PushModalAsync(new PageMeasureDetail(StationText.Text, selector, StationId, address));
         }
 
         bool TimerLoop()
         {
+            if (!Application.Current.MainPage.Navigation.ModalStack.Contains(this))
+                return false;
             UpdateData();
             return true;
         }
@@ -135,11 +141,11 @@ namespace Mitemex
 
             List<cls_DataGUI> m_ListGUI = (List<cls_DataGUI>)guiListview.ItemsSource;
 
-            if (m_ListGUI != null)
+            if (m_ListGUI != null && m_ListGUI.Select(x => (x.m_Type, x.m_Address)).SequenceEqual(LocalGUI.Select(x => (x.m_Type, x.m_Address))))
             {
-                // Overwrites each existing row's value in place from the fresh list by index. It
-                // assumes the fresh list has at least as many rows, in the same order, as the one
-                // bound to the list view. A shorter fresh list throws out of range.
+                // Overwrites each existing row's value in place from the fresh list by index, when
+                // the fresh list has the same rows, in the same order, as the one bound to the list
+                // view.
                 for (int i = 0; i < m_ListGUI.Count; i++)
                 {                    
                     m_ListGUI[i].m_Value = LocalGUI[i].m_Value;
@@ -154,7 +160,7 @@ namespace Mitemex
             else
             {
                 // Calls Update a second time instead of reusing LocalGUI, so the station is read
-                // again and the labels are set twice on the first load.
+                // again and the labels are set twice on the first load or when the rows changed.
                 guiListview.ItemsSource = Update();
             }
 
@@ -292,10 +298,10 @@ namespace Mitemex
             {
                 try
                 {
-                    // Above 200 the rotation runs from 0 to 100 over 201..500. For example, 350
-                    // gives 150 * 100 / 300 = 50 degrees. There is no upper clamp, so 800 gives
-                    // 200 degrees.
-                    IndicatorSphere.Rotation = (value - 200) * 100 / 300;
+                    // Above 200 the rotation goes on from 0 to -100 over 201..500. For example,
+                    // 350 gives -(150 * 100 / 300) = -50 degrees. There is no lower clamp, so 800
+                    // gives -200 degrees.
+                    IndicatorSphere.Rotation = -((value - 200) * 100 / 300);
                 }
                 catch (Exception){}
             }

@@ -38,7 +38,7 @@ namespace Mitemex
 
         /// <summary>
         /// The int parameter m_Type hides the property of the same name, so the switch uses the
-        /// argument; the property receives Type as its string form.
+        /// argument, which takes Type; the property receives the unit of that code.
         /// </summary>
         public void SetValues(string location, int Type, double value,int m_Type)
         {
@@ -118,6 +118,7 @@ namespace Mitemex
                     break;
             }
             m_Value.Spans.Add((new Span { Text = " " + Result, Font = Font.SystemFontOfSize(12), ForegroundColor = Color.Gray }));
+            this.m_Type = Result;
         }
     }
 }

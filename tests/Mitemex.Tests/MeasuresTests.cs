@@ -35,9 +35,17 @@ namespace Mitemex.Tests
                 measures = phone.Send("menu 1 Favorite");
                 Assert.Contains("\n42\ndB\n", measures);
                 Assert.Contains("row 3: 1013 mb | Pressure | Location\nrow 4: 120 IAQ | Air quality | Location", measures);
+                Assert.Contains("Ufficio Milano\nNoise\n", phone.Send("tap AirQualityText"));
+                phone.Send("back");
+
+                Database.AddReading(db, "ABCD1234", TimeSpan.Zero, 3, Database.Blob(3, (7, new[] { 22.5, 1013, 48, 60 }), (1, new[] { 43.0 })));
+                measures = phone.Send("tap Update");
+                Assert.Contains("\n43\ndB\n", measures);
+                Assert.Contains("row 1: 1013 mb | Pressure | Location\nrow 2: 60 IAQ | Air quality | Location", measures);
+                Assert.DoesNotContain("row 3", measures);
             }
             using (var phone = new Phone(folder, db))
-                Assert.Contains("\n42\ndB\n", phone.Send("row 1 Connect"));
+                Assert.Contains("\n43\ndB\n", phone.Send("row 1 Connect"));
         }
 
         [Fact]

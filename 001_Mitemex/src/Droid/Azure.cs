@@ -124,7 +124,7 @@ namespace Mitemex.Droid
         public List<cls_Sensor> ReadLastData(string Code, string ServerName, string DatabaseName, string UserId, string UserPassword)
         {
             string source = "Server=" + ServerName + ";Database=" + DatabaseName + ";User Id=" + UserId + ";Password=" + UserPassword + ";Trusted_Connection=false";
-            cls_Data lastmeasure = new cls_Data(DateTime.Now, 0, new byte[0]);
+            cls_Data lastmeasure = new cls_Data(DateTime.MinValue, 0, new byte[0]);
             List<cls_Sensor> sensors_list = new List<cls_Sensor>();
             using (SqlConnection conn = new SqlConnection(source))
             {
