@@ -60,15 +60,14 @@ namespace Mitemex
                     {
                         if (measurelists[i].m_Type == type && measurelists[i].m_Address == int.Parse(address))
                         {
-                            // Temperature keeps decimals. Every other type is parsed as an
-                            // integer, and a decimal text throws and ends the load.
+                            // Temperature is parsed as a float, every other type as a double.
                             if (Type == "'C")
                             {
                                 DataDetailed.Add(float.Parse(measurelists[i].m_Value.Spans[1].Text));
                             }
                             else
                             {
-                                DataDetailed.Add(int.Parse(measurelists[i].m_Value.Spans[1].Text));
+                                DataDetailed.Add(double.Parse(measurelists[i].m_Value.Spans[1].Text));
                             }
                         }
                     }
@@ -426,7 +425,7 @@ namespace Mitemex
                                 {
                                     point.Y = 480;
                                 }
-                                if (i > 39)
+                                if (i > 38)
                                 {
                                     point.Y = 480;
                                 }
@@ -437,7 +436,7 @@ namespace Mitemex
                                 {
                                     point.Y = 480;
                                 }
-                                if (i > 38)
+                                if (i > 37)
                                 {
                                     point.Y = 480;
                                 }
@@ -449,7 +448,7 @@ namespace Mitemex
                                 {
                                     point.Y = 480;
                                 }
-                                if (i > 41)
+                                if (i > 40)
                                 {
                                     point.Y = 480;
                                 }
@@ -460,7 +459,7 @@ namespace Mitemex
                                 {
                                     point.Y = 480;
                                 }
-                                if (i > 40)
+                                if (i > 39)
                                 {
                                     point.Y = 480;
                                 }
@@ -497,9 +496,11 @@ namespace Mitemex
                 canvas.DrawPath(pathMax, paint);
                 int counterTime = 0;
 
-                // DayOfWeek maps Sunday to 0 and Monday to 1. Below, 1..7 are read as
-                // Monday..Sunday, going backwards day by day from Date.
+                // DayOfWeek maps Sunday to 0, taken here as 7, and Monday to 1. Below, 1..7 are
+                // read as Monday..Sunday, going backwards day by day from Date.
                 int incrDay = (int)Date.DayOfWeek;
+                if (incrDay == 0)
+                    incrDay = 7;
                 List<int> daysList = new List<int>();
                 List<String> daysList2 = new List<string>();
 
@@ -901,23 +902,26 @@ namespace Mitemex
             DayText.Text = e.NewDate.Day.ToString();
             Date = e.NewDate;
             // The remote query and parsing run on a worker thread. The code after the await
-            // touches controls again, so it runs once that work has finished.
+            // touches controls and the shown lists again, so it runs once that work has finished.
+            clsDetailedMeasures c = null;
+            List<double> values = new List<double>();
             await Task.Run(() =>
             {
-                clsDetailedMeasures c = DependencyService.Get<iAzure>().DetailedData(Code, Date, Support.m_AzureServerName, Support.m_AzureDatabaseName, Support.m_AzureUserId, Support.m_AzurePassword);
+                c = DependencyService.Get<iAzure>().DetailedData(Code, Date, Support.m_AzureServerName, Support.m_AzureDatabaseName, Support.m_AzureUserId, Support.m_AzurePassword);
                 clsCaricamentoSensori loadingDataGUI = new clsCaricamentoSensori();
+                List<List<cls_DataGUI>> tmpList = new List<List<cls_DataGUI>>();
                 foreach (List<cls_Sensor> measurelist in c.Measures)
                 {
-                    // New results are appended to Support.tmpList, and the loop below appends to
-                    // DataDetailed without clearing it. Values already loaded stay in both lists.
-                    Support.tmpList.Add(loadingDataGUI.SelezionaTipo(measurelist));
+                    // The picked date's results are kept apart from Support.tmpList, which holds
+                    // the readings the page opened with.
+                    tmpList.Add(loadingDataGUI.SelezionaTipo(measurelist));
                 }
 
                 // As in the constructor, a failed parse or an invalid address ends the whole scan.
                 // Values added before the failure are kept.
                 try
                 {
-                    foreach (List<cls_DataGUI> measurelists in Support.tmpList)
+                    foreach (List<cls_DataGUI> measurelists in tmpList)
                     {
                         for (int i = 0; i < measurelists.Count; i++)
                         {
@@ -925,11 +929,11 @@ namespace Mitemex
                             {
                                 if (Type == "'C")
                                 {
-                                    DataDetailed.Add(float.Parse(measurelists[i].m_Value.Spans[1].Text));
+                                    values.Add(float.Parse(measurelists[i].m_Value.Spans[1].Text));
                                 }
                                 else
                                 {
-                                    DataDetailed.Add(int.Parse(measurelists[i].m_Value.Spans[1].Text));
+                                    values.Add(double.Parse(measurelists[i].m_Value.Spans[1].Text));
                                 }
                             }
                         }
@@ -941,6 +945,9 @@ namespace Mitemex
                 }
             });
 
+            // The picked date's values and their timestamps replace the shown ones.
+            DataDetailed = values;
+            DataDetailedTime = c.MeasuresTimestamp;
             ScrollGraph.Opacity = 1;
             Loading.IsVisible = false;
             Loading.IsRunning = false;

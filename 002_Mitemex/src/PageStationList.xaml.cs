@@ -234,8 +234,8 @@ namespace Mitemex
                 //caricamento dei sensori
                 clsCaricamentoSensori cs = new clsCaricamentoSensori();
 
-                // Sensors are appended to Support.tmpList, which is not cleared here, so a later
-                // connect adds to what is already in it.
+                // Support.tmpList is emptied first, so it holds only this connect's sensors.
+                Support.tmpList.Clear();
                 for (int i = 0; i < Support.DetailedMeasuresListToday.Measures.Count; i++)
                 {
                     Support.tmpList.Add(cs.SelezionaTipo(Support.DetailedMeasuresListToday.Measures[i]));

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Mitemex.Tests
@@ -22,8 +23,22 @@ namespace Mitemex.Tests
                 Assert.Contains("Avg\nMax\nMin\n16'C\n22'C\n10'C", phone.Send("tap Last 31 days"));
                 phone.Send("tap Day");
                 Assert.Contains("Avg\nMax\nMin\n13'C\n13'C\n13'C", phone.Send("date " + DateTime.Now.AddDays(-3).ToString("yyyy-MM-dd")));
+                Assert.Contains("Avg\nMax\nMin\n16'C\n19'C\n13'C", phone.Send("tap Last 7 days"));
+
+                // the week of a Sunday gets its day names, and a double tap its grid
+                phone.Send("date " + DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek).ToString("yyyy-MM-dd"));
+                int week = Drawn(phone.Send("tap Last 7 days"));
+                Assert.True(Drawn(phone.Send("tap CanvasDetails")) > week);
                 Assert.StartsWith("== PageMeasures ==", phone.Send("back"));
+
+                // a new connect shows the station's readings of now
+                phone.Send("back");
+                Database.AddReading(db, "ABCD1234", TimeSpan.Zero, 3, Database.Readings(30, 40));
+                phone.Send("row 1 Connect");
+                Assert.Contains("Avg\nMax\nMin\n20'C\n30'C\n10'C", phone.Send("tap TemperatureUI"));
             }
         }
+
+        static int Drawn(string screen) => int.Parse(Regex.Match(screen, @"Canvas CanvasDetails: (\d+) px drawn").Groups[1].Value);
     }
 }
