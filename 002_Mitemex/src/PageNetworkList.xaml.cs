@@ -87,6 +87,7 @@ namespace Mitemex
             {
                 await DisplayAlert("Error", "Connection error","OK");
                 overlay.IsVisible = false;
+                WifiList.IsEnabled = true;
             }
             else if (result == -1)
             {

@@ -20,8 +20,7 @@ namespace Mitemex
             {
                 string _ReadFile = DependencyService.Get<iFileMethods>(DependencyFetchTarget.GlobalInstance).ReadFile(Support.m_FileNameHotspot);
                 string _StringToAppendFile = "";
-                // A read result of "Error" or an empty file produces an empty string, and the
-                // write below then empties the file.
+                // A read result of "Error" or an empty file leaves the file as it is.
                 if (_ReadFile != "Error" && _ReadFile != "")
                 {
                     // Lines are split on "\n" alone; a "\r" left by Environment.NewLine stays on
@@ -36,8 +35,8 @@ namespace Mitemex
                         }
                         _StringToAppendFile += value[0] + ";§;" + value[1] + Environment.NewLine;
                     }
+                    DependencyService.Get<iFileMethods>(DependencyFetchTarget.GlobalInstance).WriteFile(_StringToAppendFile, Support.m_FileNameHotspot);
                 }
-                DependencyService.Get<iFileMethods>(DependencyFetchTarget.GlobalInstance).WriteFile(_StringToAppendFile, Support.m_FileNameHotspot);
 
             }
             catch (Exception)

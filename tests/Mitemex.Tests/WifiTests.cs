@@ -24,7 +24,7 @@ namespace Mitemex.Tests
                 phone.Send("tap Connect", "type PasswordText segreta");
                 Assert.Contains("Alert: Error | Connection error | OK", phone.Send("tap Ok"));
                 Assert.DoesNotContain("Button OkButton", phone.Send("answer OK"));
-                phone.Send("tap Connect", "tap Cancel", "row 1");
+                Assert.DoesNotContain("the list is disabled", phone.Send("row 1"));
                 Assert.Contains("Button OkButton [Ok]", phone.Send("tap Connect"));
                 Assert.DoesNotContain("Button OkButton", phone.Send("tap Cancel"));
                 phone.Send("tap Connect", "type PasswordText sbagliata");
