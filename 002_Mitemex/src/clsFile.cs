@@ -121,7 +121,7 @@ namespace Mitemex
             int _NumBytesAppendFile = 0;
             // Each record ends with a separator before the newline, so splitting gives six fields,
             // the last one empty or just "\r".
-            string _StringToAppendFile = Station.m_DeviceId + ";§;" + Station.m_Password + ";§;" + Station.m_Description + ";§;" + Station.m_LastAccessDate.ToString() + ";§;" + Station.m_isDefault.ToString() + ";§;" + Environment.NewLine;
+            string _StringToAppendFile = Station.m_DeviceId + ";§;" + Station.m_Password + ";§;" + Station.m_Description + ";§;" + Station.m_LastAccessDate.ToString("s") + ";§;" + Station.m_isDefault.ToString() + ";§;" + Environment.NewLine;
             _NumBytesAppendFile = DependencyService.Get<iFileMethods>(DependencyFetchTarget.GlobalInstance).AppendFile(_StringToAppendFile, Support.m_FileName);
             return _NumBytesAppendFile;
 
@@ -136,7 +136,7 @@ namespace Mitemex
             string _StringToAppendFile = "";
             foreach (clsStation _station in StationList)
             {
-                _StringToAppendFile += _station.m_DeviceId + ";§;" + _station.m_Password + ";§;" + _station.m_Description + ";§;" + _station.m_LastAccessDate.ToString() + ";§;" + _station.m_isDefault.ToString() + ";§;" + Environment.NewLine;
+                _StringToAppendFile += _station.m_DeviceId + ";§;" + _station.m_Password + ";§;" + _station.m_Description + ";§;" + _station.m_LastAccessDate.ToString("s") + ";§;" + _station.m_isDefault.ToString() + ";§;" + Environment.NewLine;
             }
             _WriteFile = DependencyService.Get<iFileMethods>(DependencyFetchTarget.GlobalInstance).WriteFile(_StringToAppendFile, Support.m_FileName);
             return _WriteFile;
@@ -157,8 +157,8 @@ namespace Mitemex
                         // The constructor takes fields in the order id, description, false,
                         // password, default flag, which differs from the order on file.
                         clsStation _station = new clsStation(value[0], value[2], false, value[1], Boolean.Parse(value[4]));
-                        // The date is parsed with the current culture, so a file written under a
-                        // different culture may not parse.
+                        // The date is written in the sortable format, which parses under any
+                        // culture; a date in a culture's own format parses under that culture.
                         _station.m_LastAccessDate = DateTime.Parse(value[3]);
                         _StationList.Add(_station);
                     }

@@ -1,4 +1,7 @@
+using System;
+using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Mitemex.Tests
@@ -37,6 +40,28 @@ namespace Mitemex.Tests
                 Assert.StartsWith("== PageInternetWarning ==", phone.Screen);
             using (var phone = new Phone(WithStations(TwoStations + "EFGH5678;§;rotta\n")))
                 Assert.StartsWith("== PageLogin ==", phone.Screen);
+
+            // the stations saved in one language are still there in another
+            string folder = WithStations(Milano);
+            try
+            {
+                CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("it-IT");
+                DateTime before = DateTime.Now.AddSeconds(-1);
+                using (var phone = new Phone(folder))
+                    phone.Send("row 1 Connect");
+                DateTime after = DateTime.Now;
+                CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-US");
+                using (var phone = new Phone(folder))
+                {
+                    Match row = Regex.Match(phone.Screen, @"row 1: Ufficio Milano \| Ultima connessione : \| (.+?) \|");
+                    Assert.True(row.Success, phone.Screen);
+                    Assert.InRange(DateTime.Parse(row.Groups[1].Value, new CultureInfo("en-US")), before, after);
+                }
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
         }
 
         [Fact]
