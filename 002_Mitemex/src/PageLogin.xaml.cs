@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -70,12 +71,12 @@ namespace Mitemex
             // Disabilitiamo il pulsante
             ConnectButton.IsEnabled = false;
 
-            // Contattiamo Azure e facciamo la login
+            // Contattiamo Azure e facciamo la login, fuori dal thread dell'interfaccia
             string StationName = "";
             string DeviceId = "";
             string TableData = "";
 
-            int Code = DependencyService.Get<iAzure>().Login(StationCodeText.Text, PasswordText.Text, ref StationName, ref DeviceId, ref TableData, Support.m_AzureServerName, Support.m_AzureDatabaseName, Support.m_AzureUserId, Support.m_AzurePassword);
+            int Code = await Task.Run(() => DependencyService.Get<iAzure>().Login(StationCodeText.Text, PasswordText.Text, ref StationName, ref DeviceId, ref TableData, Support.m_AzureServerName, Support.m_AzureDatabaseName, Support.m_AzureUserId, Support.m_AzurePassword));
 
             Support.m_AzureTableData = TableData;
             Support.m_AzureTableDevice = DeviceId;

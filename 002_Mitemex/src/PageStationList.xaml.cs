@@ -71,9 +71,10 @@ namespace Mitemex
                 {
                     if (Support.m_ListStations[i].m_DeviceId == (string)btn.CommandParameter)
                     {
-                        // The loop keeps going after RemoveAt without stepping i back, so of two
-                        // adjacent entries with the same device id the second one is skipped.
+                        // Stepping i back after RemoveAt keeps a following entry with the same
+                        // device id from being skipped.
                         Support.m_ListStations.RemoveAt(i);
+                        i--;
                     }
                 }
 
