@@ -177,15 +177,15 @@ namespace Mitemex
                 if (x.m_DeviceId == StationId)
                 {
                     // Shortens long station names to 21 characters plus "..", so the header stays
-                    // at 23 characters. This changes the shared station object, so the shortened
-                    // name persists for other pages.
-                    if (x.m_Description.Length > 24)
+                    // at 23 characters. Only the header is shortened; the station keeps its name.
+                    string description = x.m_Description;
+                    if (description.Length > 24)
                     {
-                        x.m_Description = x.m_Description.Remove(21);
-                        x.m_Description = x.m_Description + "..";
+                        description = description.Remove(21);
+                        description = description + "..";
                     }
 
-                    StationText.Text = x.m_Description;
+                    StationText.Text = description;
                     break;
                 }
             }
@@ -245,7 +245,7 @@ namespace Mitemex
                             AirQualityTitle.Text = "Interior Air Quality";
                             AirQualityValue.Text = ListCopy[i].m_Value.Spans[1].Text;
 
-                            UpdateIAQIndicator(int.Parse(AirQualityValue.Text));
+                            UpdateIAQIndicator((int)Math.Round(double.Parse(AirQualityValue.Text)));
 
                             FirstI = false;
                         }

@@ -46,6 +46,14 @@ namespace Mitemex.Tests
             }
             using (var phone = new Phone(folder, db))
                 Assert.Contains("\n43\ndB\n", phone.Send("row 1 Connect"));
+
+            // a long name is shortened in the header only
+            using (var phone = new Phone(StartTests.WithStations("ABCD1234;§;pass1234;§;Ufficio Milano, sede di via Roma;§;12/01/2026 10:00:00;§;True;§;\n"), db))
+            {
+                Assert.Contains("\nUfficio Milano, sede ..\nCode : ABCD1234", phone.Send("row 1 Connect"));
+                Assert.Contains("row 1: Ufficio Milano, sede di via Roma |", phone.Send("back"));
+                Assert.Contains("Ufficio Milano, sede di via Roma", File.ReadAllText(phone.File("Data.txt")));
+            }
         }
 
         [Fact]
@@ -61,6 +69,8 @@ namespace Mitemex.Tests
                     Database.AddReading(db, "ABCD1234", TimeSpan.Zero, 3, Database.Readings(21.5, iaq));
                     Assert.Contains("\n" + iaq + "\n" + band + "\n", phone.Send("tap Update"));
                 }
+                Database.AddReading(db, "ABCD1234", TimeSpan.Zero, 3, Database.Readings(21.5, 42.5));
+                Assert.Contains("\n42.5\nGood\n", phone.Send("tap Update"));
             }
         }
     }
