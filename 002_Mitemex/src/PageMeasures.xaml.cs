@@ -33,7 +33,7 @@ namespace Mitemex
 
             // Index 2 is read only when the station has three sensors or more; else the addresses
             // keep their defaults. All three addresses start from the same sensor. The favourite
-            // lookup below may replace only the gauge address.
+            // lookup below may replace the gauge address, and Update the other two.
             if (Support.m_ListSensors != null && Support.m_ListSensors.Count > 2)
             {
                 address = Support.m_ListSensors[2].m_Address.ToString();
@@ -209,16 +209,19 @@ namespace Mitemex
 
             for (int i = 0; i < ListCopy.Count; i++)
             {
-                // Only the first temperature and first humidity reading go to the fixed labels.
-                // Later ones of the same type fall through to the gauge or side-list branch.
+                // Only the first temperature and first humidity reading go to the fixed labels,
+                // and their taps open the detail of that reading's address. Later ones of the
+                // same type fall through to the gauge or side-list branch.
                 if (ListCopy[i].m_Type == "'C" & FirstT)
                 {
                     TemperatureText.FormattedText = ListCopy[i].m_Value;
+                    TemperatureAddress = ListCopy[i].m_Address.ToString();
                     FirstT = false;
                 }
                 else if (ListCopy[i].m_Type == "%" & FirstH)
                 {
                     HumidityText.FormattedText = ListCopy[i].m_Value;
+                    HumidityAddress = ListCopy[i].m_Address.ToString();
                     FirstH = false;
                 }
                 else 

@@ -37,6 +37,15 @@ namespace Mitemex.Tests
                 phone.Send("row 1 Connect");
                 Assert.Contains("Avg\nMax\nMin\n20'C\n30'C\n10'C", phone.Send("tap TemperatureUI"));
             }
+
+            // the detail is of the sensor whose reading is shown, of two at other addresses
+            using (var phone = new Phone(StartTests.WithStations("EFGH5678;§;roma5678;§;Magazzino Roma;§;12/01/2026 10:00:00;§;True;§;\n")))
+            {
+                Assert.Contains("\n19.5 'C", phone.Send("row 1 Connect"));
+                Assert.Contains("Min\n20'C\n19.5'C\n19.5'C", phone.Send("tap TemperatureUI"));
+                phone.Send("back");
+                Assert.Contains("Min\n60%\n60%\n60%", phone.Send("tap HumidityUI"));
+            }
         }
 
         static int Drawn(string screen) => int.Parse(Regex.Match(screen, @"Canvas CanvasDetails: (\d+) px drawn").Groups[1].Value);
