@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using System.Runtime.CompilerServices;
 
 // SkiaSharp
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System.Linq;
-using Xamarin.Forms.Shapes;
 
 
 namespace Mitemex
@@ -286,7 +284,7 @@ namespace Mitemex
 
                 canvas.DrawPath(path, paint);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }

@@ -48,7 +48,6 @@ namespace Mitemex
 
             // Clear values from an earlier instance so only this sensor's readings are counted.
             DataDetailed.Clear();
-            DateTime present = DateTime.Now;
             #endregion
 
             #region Caricamento Sensori Dettagli
@@ -77,9 +76,6 @@ namespace Mitemex
             {
 
             }
-
-            DateTime presentPost = DateTime.Now;
-            TimeSpan presentTime = presentPost.Subtract(present);
             #endregion
 
 
@@ -296,7 +292,6 @@ namespace Mitemex
             FormattedString x1 = new FormattedString();
             FormattedString x2 = new FormattedString();
             FormattedString x3 = new FormattedString();
-            FormattedString x4 = new FormattedString();
             string measurement = Type;
             if (tempoList.Count > 0)
             {
@@ -387,7 +382,7 @@ namespace Mitemex
                 paint.StrokeWidth = 10;
                 paint.StrokeCap = SKStrokeCap.Round;
                 paint.StrokeJoin = SKStrokeJoin.Round;
-                paint.StrokeMiter = (float)1f;
+                paint.StrokeMiter = 1f;
 
                 float max = 0;
 
@@ -722,9 +717,8 @@ namespace Mitemex
 
                 #endregion
             }
-            catch (Exception lol)
+            catch (Exception)
             {
-                lol.ToString();
             }
         }
 

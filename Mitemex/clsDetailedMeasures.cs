@@ -17,13 +17,10 @@ namespace Mitemex
             MeasuresTimestamp = new List<DateTime>();
         }
         /// <summary>
-        /// The lists created first are replaced by the arguments, which are kept by reference and
-        /// may be null.
+        /// The arguments are kept by reference and may be null.
         /// </summary>
         public clsDetailedMeasures(List<List<cls_Sensor>> _measures,List<DateTime> _measuresTimestamp)
         {
-            Measures = new List<List<cls_Sensor>>();
-            MeasuresTimestamp = new List<DateTime>();
             Measures = _measures;
             MeasuresTimestamp = _measuresTimestamp;
         }

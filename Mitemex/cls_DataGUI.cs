@@ -32,7 +32,7 @@ namespace Mitemex
             // Assigning a string goes through FormattedString's implicit conversion, which resets
             // the spans before they are added.
             m_Value = "";
-            m_Value.Spans.Add((new Span { Text = value.ToString(), FontAttributes = FontAttributes.Bold, Font = Font.SystemFontOfSize(32), ForegroundColor = Color.Black }));
+            m_Value.Spans.Add((new Span { Text = value, FontAttributes = FontAttributes.Bold, Font = Font.SystemFontOfSize(32), ForegroundColor = Color.Black }));
             m_Value.Spans.Add((new Span { Text = " " + type, Font = Font.SystemFontOfSize(12), ForegroundColor = Color.Gray }));
         }
 
@@ -51,8 +51,6 @@ namespace Mitemex
                 m_Location += "..";
             }
             m_Type = Type;
-            // This value is overwritten straight away by the empty string on the next line.
-            m_Value = value.ToString();
             m_Value = "";
             m_Value.Spans.Add((new Span { Text = value.ToString(), FontAttributes = FontAttributes.Bold, Font = Font.SystemFontOfSize(32), ForegroundColor = Color.Black }));
             string Result="";
