@@ -37,10 +37,10 @@ namespace Mitemex
         }
 
         /// <summary>
-        /// The int parameter m_Type hides the property of the same name, so the switch uses the
-        /// argument, which takes Type; the property receives the unit of that code.
+        /// The switch uses typeCode, which takes Type; the property m_Type receives the unit of
+        /// that code.
         /// </summary>
-        public void SetValues(string location, int Type, double value,int m_Type)
+        public void SetValues(string location, int Type, double value,int typeCode)
         {
             m_Location = location;
             // Names longer than 17 characters are cut to 16 and given "..", e.g. 20 characters
@@ -50,13 +50,13 @@ namespace Mitemex
                 m_Location = m_Location.Remove(16);
                 m_Location += "..";
             }
-            m_Type = Type;
+            typeCode = Type;
             m_Value = "";
             m_Value.Spans.Add((new Span { Text = value.ToString(), FontAttributes = FontAttributes.Bold, Font = Font.SystemFontOfSize(32), ForegroundColor = Color.Black }));
             string Result="";
             // These codes follow the value positions of the test sensor layout, not the
             // enTipologiaSensore values.
-            switch (m_Type)
+            switch (typeCode)
             {
                 case 0:
                     Result = "dB";
@@ -116,7 +116,7 @@ namespace Mitemex
                     break;
             }
             m_Value.Spans.Add((new Span { Text = " " + Result, Font = Font.SystemFontOfSize(12), ForegroundColor = Color.Gray }));
-            this.m_Type = Result;
+            m_Type = Result;
         }
     }
 }
