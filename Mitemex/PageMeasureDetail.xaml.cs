@@ -237,7 +237,7 @@ namespace Mitemex
                     // adds one. Readings are kept while fewer than 7 (or 31) changes have been
                     // seen, and counter only moves on kept readings.
                     int counter = DataDetailedTime[DataDetailedTime.Count - 1].Day;
-                    int prova = 0;
+                    int dayChanges = 0;
                     for (int i = DataDetailed.Count - 1; i >= 0; i--)
                     {
 
@@ -245,9 +245,9 @@ namespace Mitemex
                         {
                             if (DataDetailedTime[i].Day != counter)
                             {
-                                prova++;
+                                dayChanges++;
                             }
-                            if (prova < 7)
+                            if (dayChanges < 7)
                             {
                                 tempoList.Add(DataDetailed[i]);
                                 counter = DataDetailedTime[i].Day;
@@ -265,7 +265,7 @@ namespace Mitemex
                 if (DataDetailed.Count > 0)
                 {
                     int counter = DataDetailedTime[DataDetailedTime.Count - 1].Day;
-                    int prova = 0;
+                    int dayChanges = 0;
                     for (int i = DataDetailed.Count - 1; i >= 0; i--)
                     {
 
@@ -273,9 +273,9 @@ namespace Mitemex
                         {
                             if (DataDetailedTime[i].Day != counter)
                             {
-                                prova++;
+                                dayChanges++;
                             }
-                            if (prova < 31)
+                            if (dayChanges < 31)
                             {
                                 tempoList.Add(DataDetailed[i]);
                                 counter = DataDetailedTime[i].Day;
@@ -289,23 +289,23 @@ namespace Mitemex
                 }
             }
 
-            FormattedString x1 = new FormattedString();
-            FormattedString x2 = new FormattedString();
-            FormattedString x3 = new FormattedString();
+            FormattedString maxText = new FormattedString();
+            FormattedString minText = new FormattedString();
+            FormattedString avgText = new FormattedString();
             string measurement = Type;
             if (tempoList.Count > 0)
             {
-                x1.Spans.Add(new Span { Text = Math.Round(tempoList.Max(), 1).ToString(), Font = Font.SystemFontOfSize(44), FontAttributes = FontAttributes.Bold, ForegroundColor = Color.Black });
-                x2.Spans.Add(new Span { Text = Math.Round(tempoList.Min(), 1).ToString(), Font = Font.SystemFontOfSize(44), FontAttributes = FontAttributes.Bold, ForegroundColor = Color.Black });
+                maxText.Spans.Add(new Span { Text = Math.Round(tempoList.Max(), 1).ToString(), Font = Font.SystemFontOfSize(44), FontAttributes = FontAttributes.Bold, ForegroundColor = Color.Black });
+                minText.Spans.Add(new Span { Text = Math.Round(tempoList.Min(), 1).ToString(), Font = Font.SystemFontOfSize(44), FontAttributes = FontAttributes.Bold, ForegroundColor = Color.Black });
                 // Max and Min are rounded to one decimal. Avg is rounded to a whole number.
-                x3.Spans.Add(new Span { Text = Math.Round(tempoList.Average()).ToString(), Font = Font.SystemFontOfSize(44), FontAttributes = FontAttributes.Bold, ForegroundColor = Color.Black });
+                avgText.Spans.Add(new Span { Text = Math.Round(tempoList.Average()).ToString(), Font = Font.SystemFontOfSize(44), FontAttributes = FontAttributes.Bold, ForegroundColor = Color.Black });
 
-                x1.Spans.Add(new Span { Text = measurement, Font = Font.SystemFontOfSize(16), ForegroundColor = Color.Gray });
-                x2.Spans.Add(new Span { Text = measurement, Font = Font.SystemFontOfSize(16), ForegroundColor = Color.Gray });
-                x3.Spans.Add(new Span { Text = measurement, Font = Font.SystemFontOfSize(16), ForegroundColor = Color.Gray });
-                MaxValue.FormattedText = x1;
-                MinValue.FormattedText = x2;
-                AvgValue.FormattedText = x3;
+                maxText.Spans.Add(new Span { Text = measurement, Font = Font.SystemFontOfSize(16), ForegroundColor = Color.Gray });
+                minText.Spans.Add(new Span { Text = measurement, Font = Font.SystemFontOfSize(16), ForegroundColor = Color.Gray });
+                avgText.Spans.Add(new Span { Text = measurement, Font = Font.SystemFontOfSize(16), ForegroundColor = Color.Gray });
+                MaxValue.FormattedText = maxText;
+                MinValue.FormattedText = minText;
+                AvgValue.FormattedText = avgText;
             }
             else
             {
@@ -350,7 +350,7 @@ namespace Mitemex
                 SKSurface surface = e.Surface;
                 SKCanvas canvas = surface.Canvas;
                 canvas.Clear(SKColors.Transparent);
-                Random x = new Random();
+                Random random = new Random();
                 SKPaint paint = new SKPaint
                 {
                     IsAntialias = true,
@@ -405,7 +405,7 @@ namespace Mitemex
                         point.X = width;
                         // Random.Next excludes its upper bound, so Y is in 60..459. 480 is the
                         // baseline the fill and the grid line use.
-                        point.Y = x.Next(60, 460);
+                        point.Y = random.Next(60, 460);
 
                         if (i == 0)
                             point.Y = 480;
@@ -497,7 +497,7 @@ namespace Mitemex
                 if (incrDay == 0)
                     incrDay = 7;
                 List<int> daysList = new List<int>();
-                List<String> daysList2 = new List<string>();
+                List<String> dayNames = new List<string>();
 
                 daysList.Add(incrDay);
                 for (int i = 1; i < 7; i++)
@@ -511,19 +511,19 @@ namespace Mitemex
                 for (int i = 0; i < 7; i++)
                 {
                     if (daysList[i] == 1)
-                        daysList2.Add("Monday");
+                        dayNames.Add("Monday");
                     if (daysList[i] == 2)
-                        daysList2.Add("Tuesday");
+                        dayNames.Add("Tuesday");
                     if (daysList[i] == 3)
-                        daysList2.Add("Wednesday");
+                        dayNames.Add("Wednesday");
                     if (daysList[i] == 4)
-                        daysList2.Add("Thursday");
+                        dayNames.Add("Thursday");
                     if (daysList[i] == 5)
-                        daysList2.Add("Friday");
+                        dayNames.Add("Friday");
                     if (daysList[i] == 6)
-                        daysList2.Add("Saturday");
+                        dayNames.Add("Saturday");
                     if (daysList[i] == 7)
-                        daysList2.Add("Sunday");
+                        dayNames.Add("Sunday");
                 }
 
 
@@ -560,31 +560,31 @@ namespace Mitemex
 
                     if (TimeSelector == 1)
                     {
-                        // Week view: a label every 7 points, oldest day first. daysList2[0] is
+                        // Week view: a label every 7 points, oldest day first. dayNames[0] is
                         // Date's own weekday, placed at index 49. The -146 offset puts the name to
                         // the left of its point.
                         switch (i)
                         {
                             case 7:
-                                canvas.DrawText(daysList2[6], collection[i].X - 146, 530, paintBlackText);
+                                canvas.DrawText(dayNames[6], collection[i].X - 146, 530, paintBlackText);
                                 break;
                             case 14:
-                                canvas.DrawText(daysList2[5], collection[i].X - 146, 530, paintBlackText);
+                                canvas.DrawText(dayNames[5], collection[i].X - 146, 530, paintBlackText);
                                 break;
                             case 21:
-                                canvas.DrawText(daysList2[4], collection[i].X - 146, 530, paintBlackText);
+                                canvas.DrawText(dayNames[4], collection[i].X - 146, 530, paintBlackText);
                                 break;
                             case 28:
-                                canvas.DrawText(daysList2[3], collection[i].X - 146, 530, paintBlackText);
+                                canvas.DrawText(dayNames[3], collection[i].X - 146, 530, paintBlackText);
                                 break;
                             case 35:
-                                canvas.DrawText(daysList2[2], collection[i].X - 146, 530, paintBlackText);
+                                canvas.DrawText(dayNames[2], collection[i].X - 146, 530, paintBlackText);
                                 break;
                             case 42:
-                                canvas.DrawText(daysList2[1], collection[i].X - 146, 530, paintBlackText);
+                                canvas.DrawText(dayNames[1], collection[i].X - 146, 530, paintBlackText);
                                 break;
                             case 49:
-                                canvas.DrawText(daysList2[0], collection[i].X - 146, 530, paintBlackText);
+                                canvas.DrawText(dayNames[0], collection[i].X - 146, 530, paintBlackText);
                                 break;
                             default:
                                 break;
@@ -784,7 +784,7 @@ namespace Mitemex
 
             int i = 0, k = 0;
 
-            double tmp1, tmp2, tmp3, tmp4, tmp5, tmp6, tmp7, tmp8, tmp9, tmp10, tmp11, tmp12;
+            double a1, b1, r1, a2, b2, r2, a3, b3, c3, d3, r3, denominator, factor;
             double[,] Mtrx = new double[m, 3];
 
             A = new double[n];
@@ -792,69 +792,69 @@ namespace Mitemex
 
             // Seed the elimination with the first segment's equation, 2*A0 - B0 = V0, and the
             // continuity row A1 + B0 = 2*V1.
-            tmp1 = 2f;
-            tmp2 = -1f;
-            tmp3 = V[k++];
-            tmp4 = 1f;
-            tmp5 = 1f;
-            tmp6 = 2f * V[k++];
-            tmp7 = 1f;
-            tmp8 = -2f;
-            tmp9 = 2f;
-            tmp10 = -1f;
-            tmp11 = 0f;
+            a1 = 2f;
+            b1 = -1f;
+            r1 = V[k++];
+            a2 = 1f;
+            b2 = 1f;
+            r2 = 2f * V[k++];
+            a3 = 1f;
+            b3 = -2f;
+            c3 = 2f;
+            d3 = -1f;
+            r3 = 0f;
 
             while (true)
             {
                 // Forward elimination: normalise the pivot to 1 and subtract it from the next
                 // equation. The band is stored in three columns per row: the off-diagonal, a
                 // second coefficient and the right-hand side.
-                tmp12 = 1 / tmp1;
-                tmp1 = 1;
-                tmp2 *= tmp12; tmp3 *= tmp12;
-                tmp7 -= tmp1; tmp8 -= tmp2; tmp11 -= tmp3;
+                denominator = 1 / a1;
+                a1 = 1;
+                b1 *= denominator; r1 *= denominator;
+                a3 -= a1; b3 -= b1; r3 -= r1;
 
-                if (tmp8 != 0)
+                if (b3 != 0)
                 {
-                    tmp9 -= tmp8 * tmp5; tmp11 -= tmp8 * tmp6;
-                    tmp8 = 0;
+                    c3 -= b3 * b2; r3 -= b3 * r2;
+                    b3 = 0;
                 }
 
-                Mtrx[i, 0] = tmp2; Mtrx[i, 1] = 0; Mtrx[i, 2] = tmp3; i++;
-                Mtrx[i, 0] = tmp4; Mtrx[i, 1] = tmp5; Mtrx[i, 2] = tmp6; i++;
+                Mtrx[i, 0] = b1; Mtrx[i, 1] = 0; Mtrx[i, 2] = r1; i++;
+                Mtrx[i, 0] = a2; Mtrx[i, 1] = b2; Mtrx[i, 2] = r2; i++;
 
                 // Stop two rows early; the last segment uses a different end equation.
                 if (i >= m - 2) break;
 
-                tmp1 = tmp9;
-                tmp2 = tmp10;
-                tmp3 = tmp11;
+                a1 = c3;
+                b1 = d3;
+                r1 = r3;
 
-                tmp4 = 1f;
-                tmp5 = 1f;
-                tmp6 = 2f * V[k++];
-                tmp7 = 1;
-                tmp8 = -2;
-                tmp9 = 2;
-                tmp10 = -1;
-                tmp11 = 0;
+                a2 = 1f;
+                b2 = 1f;
+                r2 = 2f * V[k++];
+                a3 = 1;
+                b3 = -2;
+                c3 = 2;
+                d3 = -1;
+                r3 = 0;
             }
 
 
-            // Closing equation for the last segment, 2*A + B = 2*V_last, where tmp6 holds V_last
-            // and tmp4 starts at 2. It is folded in and solved directly for the last B.
-            tmp1 = tmp9; tmp2 = tmp10; tmp3 = tmp11;
-            tmp4 = 2f; tmp5 = 0f;
-            tmp6 = V[k++];
+            // Closing equation for the last segment, 2*A + B = 2*V_last, where r2 holds V_last
+            // and a2 starts at 2. It is folded in and solved directly for the last B.
+            a1 = c3; b1 = d3; r1 = r3;
+            a2 = 2f; b2 = 0f;
+            r2 = V[k++];
 
-            tmp12 = 1 / tmp1;
-            tmp1 = 1;
-            tmp2 *= tmp12; tmp3 *= tmp12;
-            tmp4 += tmp2; tmp6 += tmp3;
-            tmp6 /= tmp4; tmp4 = 1;
+            denominator = 1 / a1;
+            a1 = 1;
+            b1 *= denominator; r1 *= denominator;
+            a2 += b1; r2 += r1;
+            r2 /= a2; a2 = 1;
 
-            Mtrx[i, 0] = tmp2; Mtrx[i, 1] = 0; Mtrx[i, 2] = tmp3; i++;
-            Mtrx[i, 0] = tmp4; Mtrx[i, 1] = tmp5; Mtrx[i, 2] = tmp6; i++;
+            Mtrx[i, 0] = b1; Mtrx[i, 1] = 0; Mtrx[i, 2] = r1; i++;
+            Mtrx[i, 0] = a2; Mtrx[i, 1] = b2; Mtrx[i, 2] = r2; i++;
 
             // Back substitution from the last row upward fills B and A in reverse. k steps back
             // from one past the last used V index.
@@ -864,21 +864,21 @@ namespace Mitemex
                 i--;
                 if (i < m - 1)
                 {
-                    tmp1 = Mtrx[i, 1];
-                    if (tmp1 != 0)
+                    factor = Mtrx[i, 1];
+                    if (factor != 0)
                     {
                         Mtrx[i, 1] = 0;
-                        Mtrx[i, 2] -= tmp1 * Mtrx[i + 1, 2];
+                        Mtrx[i, 2] -= factor * Mtrx[i + 1, 2];
                     }
                 }
                 B[--k] = Mtrx[i, 2];
 
                 i--;
-                tmp1 = Mtrx[i, 0];
-                if (tmp1 != 0)
+                factor = Mtrx[i, 0];
+                if (factor != 0)
                 {
                     Mtrx[i, 0] = 0;
-                    Mtrx[i, 2] -= tmp1 * Mtrx[i + 1, 2];
+                    Mtrx[i, 2] -= factor * Mtrx[i + 1, 2];
                 }
 
                 A[k] = Mtrx[i, 2];

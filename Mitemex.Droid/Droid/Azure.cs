@@ -12,7 +12,7 @@ namespace Mitemex.Droid
         public clsDetailedMeasures DetailedData(string Code, DateTime Day, string ServerName, string DatabaseName, string UserId, string UserPassword)
         {
             string source = "Server=" + ServerName + ";Database=" + DatabaseName + ";User Id=" + UserId + ";Password=" + UserPassword + ";Trusted_Connection=false";
-            List<double> val_roba = new List<double>();
+            List<double> sensor_values = new List<double>();
             List<byte[]> measures = new List<byte[]>();
             List<DateTime> timestamps = new List<DateTime>();
             List<DateTime> p_timestamps = new List<DateTime>();
@@ -48,7 +48,7 @@ namespace Mitemex.Droid
                             List<cls_Sensor> sensors_list = new List<cls_Sensor>();
                             for (int i = 0; i < num_sens; i++)
                             {
-                                val_roba = new List<double>();
+                                sensor_values = new List<double>();
                                 int devtype = 0;
                                 int unittype = 0;
                                 int precision = 0;
@@ -70,7 +70,7 @@ namespace Mitemex.Droid
                                         for (int j = 0; j < sensor_num_meas; j++)
                                         {
                                             float singleval = BitConverter.ToSingle(measure, index);
-                                            val_roba.Add(singleval);
+                                            sensor_values.Add(singleval);
                                             index += sizeof(float);
                                         }
                                         break;
@@ -86,7 +86,7 @@ namespace Mitemex.Droid
                                         for (int j = 0; j < sensor_num_meas; j++)
                                         {
                                             float singleval = BitConverter.ToSingle(measure, index);
-                                            val_roba.Add(singleval);
+                                            sensor_values.Add(singleval);
                                             index += sizeof(float);
                                         }
                                         break;
@@ -102,12 +102,12 @@ namespace Mitemex.Droid
                                         for (int j = 0; j < sensor_num_meas; j++)
                                         {
                                             double val = BitConverter.ToDouble(measure, index);
-                                            val_roba.Add(val);
+                                            sensor_values.Add(val);
                                             index += sizeof(double);
                                         }
                                         break;
                                 }
-                                sensors_list.Add(new cls_Sensor(devtype, unittype, precision, sensor_num_meas, val_roba, dataType));
+                                sensors_list.Add(new cls_Sensor(devtype, unittype, precision, sensor_num_meas, sensor_values, dataType));
                             }
                             allsensors.Add(sensors_list);
                             p_timestamps.Add(timestamps[timestamp_count]); timestamp_count++; version_count++;
@@ -156,7 +156,7 @@ namespace Mitemex.Droid
                         int precision = 0;
                         int sensor_num_meas = 0;
                         int dataType = 0;
-                        List<double> val_roba = new List<double>();
+                        List<double> sensor_values = new List<double>();
                         switch (lastmeasure.m_Version)
                         {
                             case 3:
@@ -173,7 +173,7 @@ namespace Mitemex.Droid
                                 for (int j = 0; j < sensor_num_meas; j++)
                                 {
                                     float singleval = BitConverter.ToSingle(lastmeasure.m_MeasuresByte, index);
-                                    val_roba.Add(singleval);
+                                    sensor_values.Add(singleval);
                                     index += sizeof(float);
                                 }
                                 break;
@@ -189,7 +189,7 @@ namespace Mitemex.Droid
                                 for (int j = 0; j < sensor_num_meas; j++)
                                 {
                                     float singleval = BitConverter.ToSingle(lastmeasure.m_MeasuresByte, index);
-                                    val_roba.Add(singleval);
+                                    sensor_values.Add(singleval);
                                     index += sizeof(float);
                                 }
                                 break;
@@ -205,12 +205,12 @@ namespace Mitemex.Droid
                                 for (int j = 0; j < sensor_num_meas; j++)
                                 {
                                     double val = BitConverter.ToDouble(lastmeasure.m_MeasuresByte, index);
-                                    val_roba.Add(val);
+                                    sensor_values.Add(val);
                                     index += sizeof(double);
                                 }
                                 break;
                         }
-                        sensors_list.Add(new cls_Sensor(devtype, unittype, precision, sensor_num_meas, val_roba, dataType));
+                        sensors_list.Add(new cls_Sensor(devtype, unittype, precision, sensor_num_meas, sensor_values, dataType));
                     }
                 }
                 catch (Exception)

@@ -11,10 +11,10 @@ namespace Mitemex.Droid
             string urltouse = "http://google.com";
             try
             {
-                HttpWebRequest r = (HttpWebRequest)WebRequest.Create(urltouse);
-                r.Timeout = 5000;
-                WebResponse rr = r.GetResponse();
-                rr.Close();
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(urltouse);
+                request.Timeout = 5000;
+                WebResponse response = request.GetResponse();
+                response.Close();
                 return true;
             }
             catch (WebException)
